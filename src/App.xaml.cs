@@ -1,0 +1,6 @@
+using System.Windows;
+
+namespace TestCaseGenerator {
+	public partial class App : Application {
+	}
+}
