@@ -165,7 +165,7 @@ namespace TestCaseGenerator {
 			if (actualOutput != null) {
 				// The signature text must match exactly what the class template produces, or
 				// duplicates from a file will not be detected.
-				string test = "public " + GetType(returnWithType.Trim()) + " " + methodName.Trim() + "(" + parameters.Trim() + ") {";
+				string test = "public " + (returnWithType == "void" ? "void" : GetType(returnWithType.Trim())) + " " + methodName.Trim() + "(" + parameters.Trim() + ") {";
 				if (actualOutput.ToString().Contains(test)) {
 					actualMethodTemplate = "";
 				}
