@@ -16,13 +16,19 @@ namespace TestCaseGenerator {
 		string hasException = "";
 		string hasValue = "";
 		string currentlyProcessing = "";
+		bool isProcessing = false;
 
 		public MainWindow() {
 			InitializeComponent();
 			TestEntryTextBox.Focus();
 			// Processing runs whenever the entry box is about to lose focus, not on a key press.
 			TestEntryTextBox.PreviewLostKeyboardFocus += new System.Windows.Input.KeyboardFocusChangedEventHandler((s, e) => {
+				// A message box shown by the run takes the focus too; that must not start another run.
+				if (isProcessing)
+					return;
+				isProcessing = true;
 				StartProcess();
+				isProcessing = false;
 			});
 		}
 
@@ -287,8 +293,9 @@ namespace TestCaseGenerator {
 		/// <summary>
 		/// Returns a type keyword for a literal and also resets hasException and hasValue, so every
 		/// call overwrites the state left by the previous one. Checks run in order int, long,
-		/// decimal, double, bool, string; e.g. "5" gives int, "5000000000" gives long, "1.5" gives
-		/// decimal, "true" gives bool, "\"a\"" gives string, anything else gives object.
+		/// decimal, double, bool, string; e.g. "5" gives int, "5000000000" gives long,
+		/// "10000000000000000000" gives decimal, "1.5" gives double, "true" or "false" gives bool,
+		/// "\"a\"" gives string, anything else gives object.
 		/// </summary>
 		string GetType(string value) {
 			string result = "object";
@@ -321,7 +328,8 @@ namespace TestCaseGenerator {
 
 			decimal isDecimal;
 			decimal.TryParse(value, out isDecimal);
-			if (value == isDecimal.ToString()) {
+			// A literal with a '.' is a double in C#, so decimal is left to whole numbers too large for long.
+			if (value == isDecimal.ToString() && !value.Contains(".")) {
 				return "decimal";
 			}
 
@@ -332,8 +340,7 @@ namespace TestCaseGenerator {
 			}
 
 			bool isBool;
-			bool.TryParse(value, out isBool);
-			if (isBool) {
+			if (bool.TryParse(value, out isBool)) {
 				return "bool";
 			}
 
