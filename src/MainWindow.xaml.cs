@@ -171,8 +171,8 @@ namespace TestCaseGenerator {
 			if (actualOutput != null) {
 				// The signature text must match exactly what the class template produces, or
 				// duplicates from a file will not be detected.
-				string test = "public " + (returnWithType == "void" ? "void" : GetType(returnWithType.Trim())) + " " + methodName.Trim() + "(" + parameters.Trim() + ") {";
-				if (actualOutput.ToString().Contains(test)) {
+				string signature = "public " + (returnWithType == "void" ? "void" : GetType(returnWithType.Trim())) + " " + methodName.Trim() + "(" + parameters.Trim() + ") {";
+				if (actualOutput.ToString().Contains(signature)) {
 					actualMethodTemplate = "";
 				}
 			}
@@ -204,7 +204,7 @@ namespace TestCaseGenerator {
 			}
 
 			int firstParentheses = nameWithInputs.IndexOf('(');
-			string methodName1 = nameWithInputs.Substring(0, firstParentheses);
+			string actualMethodName = nameWithInputs.Substring(0, firstParentheses);
 			string allParameters = nameWithInputs.Substring(firstParentheses + 1, nameWithInputs.LastIndexOf(')') - 1 - firstParentheses);
 			string parameters = "";
 			string parametersNames = "";
@@ -235,14 +235,14 @@ namespace TestCaseGenerator {
 				// placeholder receive the same Action line.
 				testMethodTemplate = testMethodTemplate.Replace("{ACT}", "{EXCEPTION}");
 				testMethodTemplate = testMethodTemplate.Replace("{EXCEPTION}", "Action act = () => {ACTUALMETHODNAME}({PARAMETERSNAMES});");
-				testMethodTemplate = testMethodTemplate.Replace("{ACTUALMETHODNAME}", methodName1.Trim());
+				testMethodTemplate = testMethodTemplate.Replace("{ACTUALMETHODNAME}", actualMethodName.Trim());
 				testMethodTemplate = testMethodTemplate.Replace("{PARAMETERS}", parameters.Trim());
 				testMethodTemplate = testMethodTemplate.Replace("{PARAMETERSNAMES}", parametersNames.Trim());
 			} else {
 				// {RESULTTYPE} is left in on purpose; it is replaced below with "type actual = "
 				// or with nothing for void.
 				testMethodTemplate = testMethodTemplate.Replace("{ACT}", "{RESULTTYPE}{ACTUALMETHODNAME}({PARAMETERSNAMES});");
-				testMethodTemplate = testMethodTemplate.Replace("{ACTUALMETHODNAME}", methodName1.Trim());
+				testMethodTemplate = testMethodTemplate.Replace("{ACTUALMETHODNAME}", actualMethodName.Trim());
 				testMethodTemplate = testMethodTemplate.Replace("{PARAMETERS}", parameters.Trim());
 				testMethodTemplate = testMethodTemplate.Replace("{PARAMETERSNAMES}", parametersNames.Trim());
 			}
@@ -312,35 +312,35 @@ namespace TestCaseGenerator {
 				value = valueSplit[0].Trim();
 			}
 
-			int isInt;
-			int.TryParse(value, out isInt);
+			int intValue;
+			int.TryParse(value, out intValue);
 			// TryParse leaves 0 on failure, so the round-trip comparison is what rejects text; it
 			// also rejects forms like "007" or "+5" that do not print back the same way.
-			if (value == isInt.ToString()) {
+			if (value == intValue.ToString()) {
 				return "int";
 			}
 
-			long isLong;
-			long.TryParse(value, out isLong);
-			if (value == isLong.ToString()) {
+			long longValue;
+			long.TryParse(value, out longValue);
+			if (value == longValue.ToString()) {
 				return "long";
 			}
 
-			decimal isDecimal;
-			decimal.TryParse(value, out isDecimal);
+			decimal decimalValue;
+			decimal.TryParse(value, out decimalValue);
 			// A literal with a '.' is a double in C#, so decimal is left to whole numbers too large for long.
-			if (value == isDecimal.ToString() && !value.Contains(".")) {
+			if (value == decimalValue.ToString() && !value.Contains(".")) {
 				return "decimal";
 			}
 
-			double isDouble;
-			double.TryParse(value, out isDouble);
-			if (value == isDouble.ToString()) {
+			double doubleValue;
+			double.TryParse(value, out doubleValue);
+			if (value == doubleValue.ToString()) {
 				return "double";
 			}
 
-			bool isBool;
-			if (bool.TryParse(value, out isBool)) {
+			bool boolValue;
+			if (bool.TryParse(value, out boolValue)) {
 				return "bool";
 			}
 
