@@ -22,14 +22,14 @@ namespace TestCaseGenerator {
 			InitializeComponent();
 			TestEntryTextBox.Focus();
 			// Processing runs whenever the entry box is about to lose focus, not on a key press.
-			TestEntryTextBox.PreviewLostKeyboardFocus += new System.Windows.Input.KeyboardFocusChangedEventHandler((s, e) => {
+			TestEntryTextBox.PreviewLostKeyboardFocus += (s, e) => {
 				// A message box shown by the run takes the focus too; that must not start another run.
 				if (isProcessing)
 					return;
 				isProcessing = true;
 				StartProcess();
 				isProcessing = false;
-			});
+			};
 		}
 
 		void StartProcess() {
@@ -64,10 +64,8 @@ namespace TestCaseGenerator {
 				// A line is "call = result => TestName"; without "=>" textSplit[1] throws and the
 				// catch reports the line.
 				string[] textSplit = text.Split(new string[] { "=>" }, StringSplitOptions.None);
-				string actualMethod = PrepareActualMethod(textSplit[0].Trim());
-				result[0] = actualMethod;
-				string testMethod = PrepareTestMethod(textSplit[1].Trim(), textSplit[0].Trim());
-				result[1] = testMethod;
+				result[0] = PrepareActualMethod(textSplit[0].Trim());
+				result[1] = PrepareTestMethod(textSplit[1].Trim(), textSplit[0].Trim());
 				return result;
 			}
 			catch (Exception ex) {
@@ -298,8 +296,6 @@ namespace TestCaseGenerator {
 		/// "\"a\"" gives string, anything else gives object.
 		/// </summary>
 		string GetType(string value) {
-			string result = "object";
-
 			// Verify if it is a exception
 			string[] valueSplit = value.Split(new char[] { ',' });
 			hasException = "";
@@ -348,8 +344,7 @@ namespace TestCaseGenerator {
 				return "string";
 			}
 
-			return result;
-
+			return "object";
 		}
 	}
 }
